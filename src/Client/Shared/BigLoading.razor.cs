@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Elnebex.Web.Client.Shared;
+
+public partial class BigLoading : ComponentBase
+{
+	[Parameter] public string Text { get; set; }
+}

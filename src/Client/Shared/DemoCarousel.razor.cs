@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Elnebex.Web.Client.Shared;
+
+public partial class DemoCarousel : ComponentBase
+{
+}

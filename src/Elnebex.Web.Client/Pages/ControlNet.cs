@@ -1,0 +1,16 @@
+using Elnebex.Web.Client.Shared;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace Elnebex.Web.Client.Pages;
+
+[Route("/controlnet")]
+public class ControlNet : ComponentBase
+{
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<FunctionPage>(0);
+        builder.AddAttribute(1, "FunctionId", "controlnet");
+        builder.CloseComponent();
+    }
+}

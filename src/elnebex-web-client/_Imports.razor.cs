@@ -1,0 +1,3 @@
+using Elnebex.Web.Client.Shared;
+
+namespace Elnebex.Web.Client;
