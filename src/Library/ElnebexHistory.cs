@@ -3,9 +3,7 @@ using Elnebex.Lib;
 using Elnebex.Lib.Objects.Api;
 using Elnebex.Lib.Objects.Records;
 using Elnebex.Web;
-using Elnebex.Web.Client.Components.Chat;
 using Elnebex.Web.Client.ProcessingTasks;
-using Elnebex.Web.Shared.Accounts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -43,7 +41,7 @@ namespace Elnebex.Web.Client.Shared
         {
             __builder.AddMarkupContent(0, "<style b-o8cyc8ktfb>\n    .selected-entry {\n        background-color: #1E88E5 !important;\n    }\n\n        .selected-entry > td {\n            color: white !important;\n        }\n\n            .selected-entry > td .mud-input {\n                color: white !important;\n            }\n</style>\n\n");
             __builder.OpenComponent<MudTable<ElnebexEntry>>(1);
-            __builder.AddAttribute(2, "ServerData", new Func<TableState, Task<TableData<ElnebexEntry>>>(ServerReloadSafe));
+            __builder.AddAttribute(2, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ElnebexEntry>>>(ServerReloadSafe));
             __builder.AddAttribute(3, "Class", "my-0");
             __builder.AddAttribute(4, "Dense", true);
             __builder.AddAttribute(5, "Striped", true);
@@ -121,7 +119,7 @@ namespace Elnebex.Web.Client.Shared
                 __builder2.AddMarkupContent(49, "\n        ");
                 __builder2.OpenComponent<global::MudBlazor.MudTd>(50);
                 __builder2.AddAttribute(51, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                    __builder3.OpenComponent<global::MudBlazor.MudChip>(52);
+                    __builder3.OpenComponent<global::MudBlazor.MudChip<string>>(52);
                     __builder3.AddAttribute(53, "Variant", global::MudBlazor.Variant.Text);
                     __builder3.AddAttribute(54, "Color", GetChipColor(item.Type));
                     __builder3.AddAttribute(55, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
@@ -131,7 +129,7 @@ namespace Elnebex.Web.Client.Shared
                     __builder3.CloseComponent();
                     if (item.Type == "job" && item.HasMeta("job.function"))
                     {
-                        __builder3.OpenComponent<global::MudBlazor.MudChip>(57);
+                        __builder3.OpenComponent<global::MudBlazor.MudChip<string>>(57);
                         __builder3.AddAttribute(58, "Variant", global::MudBlazor.Variant.Text);
                         __builder3.AddAttribute(59, "Color", global::MudBlazor.Color.Default);
                         __builder3.AddAttribute(60, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
@@ -357,7 +355,7 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
             _jobDisplayDrawer.OpenJob(job);
         }
 
-        private Task<TableData<ElnebexEntry>> ServerReloadSafe(TableState arg)
+        private Task<TableData<ElnebexEntry>> ServerReloadSafe(TableState arg, CancellationToken token)
         {
             var t = new TaskProcessing<TableData<ElnebexEntry>>(() =>
             {

@@ -209,7 +209,7 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
 
     private async void OnButtonClicked()
     {
-        await mbox.Show(new DialogOptions()
+        await mbox.ShowAsync(new DialogOptions()
         {
             CloseButton = true, MaxWidth = MaxWidth.Medium, Position = DialogPosition.Center
         });

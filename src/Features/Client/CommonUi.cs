@@ -4,7 +4,6 @@ using Elnebex.Lib.Objects.Functions.Constraints;
 using Elnebex.Utils;
 using Elnebex.Web.Client.Types;
 using Elnebex.Web.Shared;
-using Elnebex.Web.Shared.Objects;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

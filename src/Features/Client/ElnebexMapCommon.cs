@@ -2,11 +2,8 @@ using Elnebex.Lib.Interfaces;
 using Elnebex.Lib.Meta;
 using Elnebex.Lib.Objects.Functions;
 using Elnebex.Lib.Objects.Functions.Constraints;
-using Elnebex.Lib.Objects.Functions.Images;
 using Elnebex.Utils;
 using Elnebex.Web.Client.Shared;
-using Elnebex.Web.Client.Shared.Clips;
-using Elnebex.Web.Shared.Objects;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -83,8 +80,8 @@ public class InCheckbox : InBase
         __builder.OpenComponent<MudSwitch<bool>>(1);
         __builder.AddAttribute(2, "Color", (object?)Color.Primary);
         __builder.AddAttribute(3, "Label", (object?)GetHumanValue());
-        __builder.AddAttribute(4, "Checked", (object?)Value);
-        __builder.AddAttribute(5, "CheckedChanged", EventCallback.Factory.Create<bool>(this, __value => Value = __value));
+        __builder.AddAttribute(4, "Value", (object?)Value);
+        __builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<bool>(this, __value => Value = __value));
         __builder.CloseComponent();
         __builder.CloseElement();
     }

@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.Components;
 namespace Elnebex.Web.Client.Shared.Inputs;
 
 
-public partial class InSlider<T> : InBase where T : struct, IComparable<T>
+public partial class InSlider<T> : InBase where T : struct, IComparable<T>, System.Numerics.INumber<T>
 {
 
     

@@ -173,6 +173,7 @@ public class MultiInput : ComponentBase
                 RenderWidget<InAspectRatio>(builder, input);
                 break;
             case ElnebexUiWidget.Lora:
+            case ElnebexUiWidget.LoraSetup:
                 RenderWidget<InLora>(builder, input);
                 break;
             default:
