@@ -346,7 +346,7 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
 
         private async Task OnDisplayInvoice(ElnebexEntry entry)
         {
-            var url = $"https://api.imaging-service.example/invoice/{entry.UserId}/{entry._id}.pdf";
+            var url = $"{App.Conf.ApiUrl}/invoice/{entry.UserId}/{entry._id}.pdf";
             await Js.InvokeVoidAsync("window.open", url, "_blank");
         }
 

@@ -36,7 +36,7 @@ public class JobExampleView : ComponentBase
         }
 
         var example = SelectedExample;
-        var imgUrl = "https://static.cdn.example/samples/examples/flux/webp/" + example.Filename;
+        var imgUrl = $"{App.Conf.StaticUrl}/samples/examples/flux/webp/" + example.Filename;
 
         builder.OpenComponent<MudStack>(0);
         builder.AddAttribute(1, "Style", "align-items: center;");
@@ -93,7 +93,7 @@ public class JobExampleView : ComponentBase
     {
         if (Examples is not null) return;
 
-        var metadataUrl = "https://static.cdn.example/samples/examples/flux/metadata.json";
+        var metadataUrl = $"{App.Conf.StaticUrl}/samples/examples/flux/metadata.json";
 
         try
         {

@@ -28,9 +28,9 @@ public class ContestPage : ComponentBase
     private ElnebexClientInfo Info { get; set; }
 
 
-    private const string BaseUrlContest = "https://api.imagegen.example";
-    public const string UrlContestResults = $"{BaseUrlContest}/contest/results";
-    public const string UrlContestVote = $"{BaseUrlContest}/contest/vote";
+    private static string BaseUrlContest => App.Conf.ApiUrl;
+    public static string UrlContestResults => $"{BaseUrlContest}/contest/results";
+    public static string UrlContestVote => $"{BaseUrlContest}/contest/vote";
     private static readonly string[] WinnerColors = { "#FFC107", "#9FC4D7", "#D26D49" };
 
     public class ContestItem
@@ -190,7 +190,7 @@ public class ContestPage : ComponentBase
             return;
         }
 
-        var contestFileUrl = "https://static.imagegen.example/samples/contest/flux/Flux.csv";
+        var contestFileUrl = $"{App.Conf.StaticUrl}/samples/contest/flux/Flux.csv";
         var stream = await new HttpClient().GetStreamAsync(contestFileUrl);
         Items = MiniCsv.Read<ContestItem>(new StreamReader(stream), ';', '"', '\\').OrderBy(_ => Random.Shared.Next()).ToList();
 
@@ -202,7 +202,7 @@ public class ContestPage : ComponentBase
     private string GetImageUrl(ContestItem contestItem)
     {
         var pngFilename = Path.ChangeExtension(contestItem.Filename, ".webp");
-        var contestUrl = "https://static.imagegen.example/samples/contest/flux";
+        var contestUrl = $"{App.Conf.StaticUrl}/samples/contest/flux";
         var imageUrl = $"{contestUrl}/{pngFilename}";
         return imageUrl;
     }

@@ -53,6 +53,8 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
         __builder.AddAttribute(1, "IsDarkMode", (bool)(true));
         __builder.AddAttribute(2, "Theme", (MudBlazor.MudTheme)(theme));
         __builder.CloseComponent();
+        __builder.OpenComponent(3, typeof(MudBlazor.MudPopoverProvider));
+        __builder.CloseComponent();
         __builder.OpenComponent(4, typeof(MudBlazor.MudDialogProvider));
         __builder.CloseComponent();
         __builder.AddMarkupContent(5, "\n");

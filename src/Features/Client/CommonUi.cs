@@ -241,7 +241,7 @@ public class JobThumbnail : ComponentBase, IDisposable
 
     private async Task ProcessOne()
     {
-        var url = new Uri("https://api.imagegen.example/web/file/thumbnail/?id=" + Id);
+        var url = new Uri(App.Conf.ApiUrl + "/web/file/thumbnail/?id=" + Id);
         var request = Controller.AccountApiClient.ToAuthenticatedHttpRequest(HttpMethod.Get, url, null);
         var resp = await Controller.Http.SendAsync(request, _disposeToken.Token);
         resp.EnsureSuccessStatusCode();

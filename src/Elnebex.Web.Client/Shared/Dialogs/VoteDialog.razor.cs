@@ -171,7 +171,7 @@ public class VoteDialog : ComponentBase
             email ??= $"ANON_{Guid.NewGuid()}";
 
             using var httpClient = new HttpClient();
-            var result = await httpClient.PostAsJsonAsync("https://api.elnebex.com/contest/vote", new
+            var result = await httpClient.PostAsJsonAsync(Pages.ContestPage.UrlContestVote, new
             {
                 contest_id = ItemId,
                 email = email,

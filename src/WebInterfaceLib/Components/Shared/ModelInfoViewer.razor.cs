@@ -111,7 +111,7 @@ public partial class ModelInfoViewer : ComponentBase
 
     private async Task<ModelInfo> GetModelInfo(string idSha256)
     {
-        var json = await Http.GetFromJsonAsync<ModelInfo>($"https://analysis.example/models/{idSha256}");
+        var json = await Http.GetFromJsonAsync<ModelInfo>($"{App.Conf.ApiUrl}/models/{idSha256}");
         
         Console.WriteLine(json);
         return json;

@@ -33,5 +33,17 @@ namespace Elnebex.Web.Client.Shared
             builder.AddAttribute(5, "File", File);
             builder.CloseComponent();
         }
+
+        protected override async Task OnParametersSetAsync()
+        {
+            var url = new Uri($"{App.Conf.ApiUrl}/web/file/?path={Uri.EscapeDataString(Path ?? "")}&offset={Offset}");
+            using var response = await Controller.Http.SendAsync(Controller.AccountApiClient.ToAuthenticatedHttpRequest(HttpMethod.Get, url, null));
+            File = !response.IsSuccessStatusCode ? HttpFile.Deleted : new HttpFile
+            {
+                ContentType = response.Content.Headers.ContentType?.MediaType,
+                Data = await response.Content.ReadAsByteArrayAsync(),
+                Headers = response.Headers.ToDictionary(h => h.Key, h => h.Value),
+            };
+        }
     }
 }

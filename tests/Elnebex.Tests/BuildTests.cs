@@ -1,0 +1,46 @@
+using Bunit;
+using Elnebex.Lib.Objects.Functions;
+using Elnebex.Web.Client;
+using Elnebex.Web.Client.Shared;
+using Elnebex.Web.Client.Shared.Inputs;
+
+namespace Elnebex.Tests;
+
+public class BuildTests
+{
+    [Fact]
+    public void FluxView_HoldsResolutionAndLoraSetup_InPlaceOfSizeAndLoraInputs()
+    {
+        var view = App.GetDefaultFunctionView("text2image_flux");
+
+        var resolution = Assert.Single(view.InputsMain, i => i.Id == "aspect_ratio");
+        Assert.Equal(ElnebexUiWidget.AspectRatio, resolution.WidgetKind);
+        var lora = Assert.Single(view.InputsAdvanced, i => i.Id == "lora_setup");
+        Assert.Equal(ElnebexUiWidget.LoraSetup, lora.WidgetKind);
+        Assert.Equal("2", lora.Conf["count"]);
+        Assert.DoesNotContain(view.AllInputs(), i => i.Id is "width" or "height" or "lora1" or "lora1_strength");
+    }
+
+    [Fact]
+    public void DefaultView_IsAFreshCopy()
+    {
+        App.GetDefaultFunctionView("text2image").InputsMain.First(i => i.Id == "model").Default = "rpg_5";
+
+        Assert.Equal("dreamix_1", App.GetDefaultFunctionView("text2image").InputsMain.First(i => i.Id == "model").Default);
+    }
+
+    [Fact]
+    public async Task FunctionPage_Flux_RendersItsInputsAndRun()
+    {
+        await using var ctx = new TestHost();
+
+        var cut = ctx.RenderInLayout<FunctionPage>(new() { ["FunctionId"] = "text2image_flux" });
+
+        cut.WaitForAssertion(() => Assert.Contains("Run", cut.FindComponent<DrawButton>().Markup));
+        Assert.Contains("Prompt", cut.Markup);
+        Assert.Contains("Resolution", cut.Markup);
+        Assert.Single(cut.FindComponents<InAspectRatio>());
+        Assert.Single(cut.FindComponents<InLora>());
+        Assert.Equal("text2image_flux", ctx.Controller.State.CurrentActiveFunction);
+    }
+}

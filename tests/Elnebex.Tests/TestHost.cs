@@ -1,0 +1,59 @@
+extern alias stubs;
+using Blazored.LocalStorage;
+using Bunit;
+using Elnebex.Web.Client;
+using Elnebex.Web.Client.Shared;
+using Elnebex.Web.Shared;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudBlazor.Services;
+using StubState = stubs::Elnebex.Stubs.StubState;
+
+namespace Elnebex.Tests;
+
+/// <summary>The stand-in server, hosted in-process.</summary>
+public class StandIn : WebApplicationFactory<stubs::Program>
+{
+    public StubState State => Services.GetRequiredService<StubState>();
+}
+
+/// <summary>A bUnit context with the services Program registers, its HttpClient sent to the stand-in.</summary>
+public class TestHost : BunitContext
+{
+    public StandIn Server { get; }
+
+    public TestHost(StandIn server = null)
+    {
+        Server = server;
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        Services.AddMudServices();
+        Services.AddBlazoredLocalStorage();
+        var http = server?.CreateClient() ?? new HttpClient();
+        if (server != null)
+        {
+            ElnebexWebClientConf.Default.ApiUrl = server.Server.BaseAddress.ToString().TrimEnd('/');
+        }
+        Services.AddSingleton(http);
+        Services.AddSingleton(new ElnebexClientInfo { IsClientSide = true });
+        Services.AddScoped<ElnebexClientController>();
+        Services.AddScoped<TurnstileService>();
+    }
+
+    public ElnebexClientController Controller => Services.GetRequiredService<ElnebexClientController>();
+
+    /// <summary>Renders a page the way MainLayout hosts it: with the popover, dialog and snackbar providers.</summary>
+    public IRenderedComponent<MainLayout> RenderInLayout<T>(Dictionary<string, object> parameters = null)
+        where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        return Render<MainLayout>(p => p.Add(l => l.Body, b =>
+        {
+            b.OpenComponent<T>(0);
+            foreach (var (k, v) in parameters ?? new())
+            {
+                b.AddAttribute(1, k, v);
+            }
+            b.CloseComponent();
+        }));
+    }
+}
