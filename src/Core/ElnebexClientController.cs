@@ -144,14 +144,22 @@ public class ElnebexClientController
 
     public void RequestCall() => OnFunctionCallRequested?.Invoke(IsPowerMode());
 
+    // A page that replaces another registers before the other unregisters
+    private int _registeredFunctions;
+
     public void RegisterNewFunction(string? functionId)
     {
+        _registeredFunctions++;
         State.CurrentActiveFunction = functionId;
         StateChanged();
     }
 
     public void UnregisterFunction()
     {
+        if (--_registeredFunctions > 0)
+        {
+            return;
+        }
         State.CurrentActiveFunction = null;
         State.Quote = null;
         StateChanged();

@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using MudBlazor.Services;
 using StubState = stubs::Elnebex.Stubs.StubState;
+using StubAccount = stubs::Elnebex.Stubs.StubAccount;
 
 namespace Elnebex.Tests;
 
@@ -23,21 +24,30 @@ public class TestHost : BunitContext
 {
     public StandIn Server { get; }
 
-    public TestHost(StandIn server = null)
+    public TestHost(StandIn server = null, HttpMessageHandler handler = null)
     {
         Server = server;
         JSInterop.Mode = JSRuntimeMode.Loose;
         Services.AddMudServices();
         Services.AddBlazoredLocalStorage();
-        var http = server?.CreateClient() ?? new HttpClient();
-        if (server != null)
-        {
-            ElnebexWebClientConf.Default.ApiUrl = server.Server.BaseAddress.ToString().TrimEnd('/');
-        }
+        var http = server?.CreateClient() ?? new HttpClient(handler ?? new ScriptedHandler());
+        ElnebexWebClientConf.Default.ApiUrl = "http://localhost";
         Services.AddSingleton(http);
         Services.AddSingleton(new ElnebexClientInfo { IsClientSide = true });
         Services.AddScoped<ElnebexClientController>();
         Services.AddScoped<TurnstileService>();
+    }
+
+    /// <summary>A logged-in account of the stand-in with the given balance.</summary>
+    public StubAccount LogIn(string email, decimal balance)
+    {
+        var account = Server.State.GetOrCreateAccount(email);
+        if (balance > 0)
+        {
+            Server.State.Credit(email, balance);
+        }
+        Controller.LoginWithKey(Server.State.CreateKey(account));
+        return account;
     }
 
     public ElnebexClientController Controller => Services.GetRequiredService<ElnebexClientController>();
