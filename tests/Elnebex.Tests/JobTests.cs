@@ -28,15 +28,16 @@ public class JobTests : IClassFixture<StandIn>
     private static IRenderedComponent<MainLayout> OpenFunction(TestHost ctx, string functionId) =>
         ctx.RenderInLayout<FunctionPage>(new() { ["FunctionId"] = functionId });
 
-    private static void TypePrompt(IRenderedComponent<MainLayout> cut, string prompt)
+    public static Task TypePrompt(IRenderedComponent<MainLayout> cut, string prompt)
     {
         var text = cut.FindComponents<InText>().First(t => t.Instance.UiInput.Id == "prompt");
         text.Find("textarea").Input(prompt);
         cut.WaitForAssertion(() => Assert.Equal(prompt, text.Instance.Prompt));
+        return Task.CompletedTask;
     }
 
     /// <summary>Clicks Run once it is enabled: after its cool-down, a state change renders it again.</summary>
-    private static async Task ClickRun(TestHost ctx, IRenderedComponent<MainLayout> cut)
+    public static async Task ClickRun(TestHost ctx, IRenderedComponent<MainLayout> cut)
     {
         var button = () => cut.FindComponents<DrawButton>()[0].Find("button");
         for (var i = 0; i < 100 && button().HasAttribute("disabled"); i++)
@@ -62,7 +63,7 @@ public class JobTests : IClassFixture<StandIn>
         await using var ctx = new TestHost(_server);
         var cut = OpenFunction(ctx, "text2image_flux");
 
-        TypePrompt(cut, "a red fox in the snow");
+        await TypePrompt(cut, "a red fox in the snow");
         await ClickRun(ctx, cut);
 
         var output = WaitForOutput(cut);
@@ -78,7 +79,7 @@ public class JobTests : IClassFixture<StandIn>
         await using var ctx = new TestHost(_server);
         var cut = OpenFunction(ctx, "text2image_flux");
 
-        TypePrompt(cut, "two cats");
+        await TypePrompt(cut, "two cats");
         cut.FindComponents<InSlider<long>>().First(s => s.Instance.UiInput.Id == "count").Find("input[type=range]").Input("2");
         cut.FindComponent<InSeed>().Find("input").Change("7");
         await ClickRun(ctx, cut);
@@ -102,7 +103,7 @@ public class JobTests : IClassFixture<StandIn>
 
             cut.WaitForAssertion(() => Assert.Equal(functionId, cut.FindComponent<FunctionPage>().Instance.FunctionId));
             Assert.Equal(model, cut.FindComponents<InSelect>().First(s => s.Instance.UiInput.Id == "model").Instance.UiInput.Default);
-            TypePrompt(cut, "a lighthouse");
+            await TypePrompt(cut, "a lighthouse");
             await ClickRun(ctx, cut);
             WaitForOutput(cut);
         }
@@ -122,7 +123,7 @@ public class JobTests : IClassFixture<StandIn>
 
         raw()[0].Change("2000");
         raw()[1].Change("640");
-        TypePrompt(cut, "castle");
+        await TypePrompt(cut, "castle");
         await ClickRun(ctx, cut);
         WaitForOutput(cut);
 
@@ -183,7 +184,7 @@ public class JobTests : IClassFixture<StandIn>
         await using var ctx = new TestHost(_server);
         var cut = OpenFunction(ctx, "text2image_flux");
 
-        TypePrompt(cut, new string('a', 2001));
+        await TypePrompt(cut, new string('a', 2001));
         await ClickRun(ctx, cut);
 
         cut.WaitForAssertion(() => Assert.Contains("Couldn't process the request due to the following errors:", cut.Markup), Wait);

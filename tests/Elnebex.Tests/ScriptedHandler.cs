@@ -9,6 +9,9 @@ public class ScriptedHandler : HttpMessageHandler
 
     public int Calls { get; private set; }
 
+    /// <summary>The form fields of each request sent, by name.</summary>
+    public List<Dictionary<string, string>> Forms { get; } = new();
+
     public ScriptedHandler Then(HttpStatusCode status, HttpContent content = null)
     {
         _steps.Enqueue(_ => Task.FromResult(new HttpResponseMessage(status) { Content = content ?? new StringContent("") }));
@@ -25,9 +28,26 @@ public class ScriptedHandler : HttpMessageHandler
         return this;
     }
 
-    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
     {
         Calls++;
-        return _steps.Dequeue()(ct);
+        if (request.Content is MultipartFormDataContent form)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (var part in form.Where(p => p.Headers.ContentType?.MediaType != "image/png"))
+            {
+                fields[part.Headers.ContentDisposition!.Name!.Trim('"')] = await part.ReadAsStringAsync(ct);
+            }
+            Forms.Add(fields);
+        }
+        return await _steps.Dequeue()(ct);
+    }
+
+    /// <summary>An image answer, as the service gives it.</summary>
+    public ScriptedHandler ThenImage()
+    {
+        var image = new ByteArrayContent(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' });
+        image.Headers.ContentType = new("image/png");
+        return Then(HttpStatusCode.OK, image);
     }
 }
