@@ -50,6 +50,16 @@ public class TestHost : BunitContext
         return account;
     }
 
+    /// <summary>Polls a condition that changes outside of rendering (timers, the stand-in).</summary>
+    public static async Task WaitUntil(Func<bool> condition, int seconds = 10)
+    {
+        for (var i = 0; i < seconds * 20 && !condition(); i++)
+        {
+            await Task.Delay(50);
+        }
+        Assert.True(condition());
+    }
+
     public ElnebexClientController Controller => Services.GetRequiredService<ElnebexClientController>();
 
     /// <summary>Renders a page the way MainLayout hosts it: with the popover, dialog and snackbar providers.</summary>
