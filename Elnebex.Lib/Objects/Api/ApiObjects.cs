@@ -27,6 +27,11 @@ public abstract class ApiCall<TIn, TOut> : IApiCall
 /// <summary>Which ledger entries to list.</summary>
 public class TxFilter
 {
+    [System.Text.Json.Serialization.JsonConstructor]
+    public TxFilter()
+    {
+    }
+
     public TxFilter(long? fromIndex, long? toIndex, DateTime? fromTime, DateTime? toTime, string? type,
         int resultsPerPage, bool requiresValidation)
     {
