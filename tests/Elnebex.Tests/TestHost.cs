@@ -47,6 +47,7 @@ public class TestHost : BunitContext
             Server.State.Credit(email, balance);
         }
         Controller.LoginWithKey(Server.State.CreateKey(account));
+        WaitUntil(() => Controller.State.LastEntry != null).Wait();
         return account;
     }
 
