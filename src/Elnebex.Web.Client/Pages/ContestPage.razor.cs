@@ -191,7 +191,7 @@ public class ContestPage : ComponentBase
         }
 
         var contestFileUrl = $"{App.Conf.StaticUrl}/samples/contest/flux/Flux.csv";
-        var stream = await new HttpClient().GetStreamAsync(contestFileUrl);
+        var stream = new MemoryStream(await new HttpClient().GetByteArrayAsync(contestFileUrl));
         Items = MiniCsv.Read<ContestItem>(new StreamReader(stream), ';', '"', '\\').OrderBy(_ => Random.Shared.Next()).ToList();
 
         await FetchResults();
