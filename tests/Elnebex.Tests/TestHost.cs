@@ -19,6 +19,27 @@ public class StandIn : WebApplicationFactory<stubs::Program>
     public StubState State => Services.GetRequiredService<StubState>();
 }
 
+/// <summary>The stand-in on a loopback port, for the pages that make their own HttpClient.</summary>
+public class LiveStandIn : StandIn
+{
+    public LiveStandIn()
+    {
+        UseKestrel(0);
+        StartServer();
+        Address = Services.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>().Features
+            .Get<Microsoft.AspNetCore.Hosting.Server.Features.IServerAddressesFeature>()!.Addresses.First();
+    }
+
+    public string Address { get; }
+
+    /// <summary>Points the client's settings at this server.</summary>
+    public void UseAsApi()
+    {
+        ElnebexWebClientConf.Default.ApiUrl = Address;
+        ElnebexWebClientConf.Default.StaticUrl = Address + "/static";
+    }
+}
+
 /// <summary>A bUnit context with the services Program registers, its HttpClient sent to the stand-in.</summary>
 public class TestHost : BunitContext
 {
@@ -46,7 +67,8 @@ public class TestHost : BunitContext
         {
             Server.State.Credit(email, balance);
         }
-        Controller.LoginWithKey(Server.State.CreateKey(account));
+        var key = Server.State.CreateKey(account);
+        Renderer.Dispatcher.InvokeAsync(() => Controller.LoginWithKey(key)).Wait();
         WaitUntil(() => Controller.State.LastEntry != null).Wait();
         return account;
     }
