@@ -30,6 +30,14 @@ public abstract class ElnebexParameterConstraint
 {
     /// <summary>Null when the value is accepted.</summary>
     public abstract ConstraintError? Check(ElnebexValue value);
+
+    protected static ConstraintError? CheckRange(ElnebexValue value, double min, double max) => value.AsNumber() switch
+    {
+        null => ConstraintError.InvalidType,
+        { } d when d < min => ConstraintError.BelowMinimum,
+        { } d when d > max => ConstraintError.AboveMaximum,
+        _ => null,
+    };
 }
 
 public class ConstraintIntRange : ElnebexParameterConstraint
@@ -37,13 +45,7 @@ public class ConstraintIntRange : ElnebexParameterConstraint
     public long MinValue { get; set; }
     public long MaxValue { get; set; }
 
-    public override ConstraintError? Check(ElnebexValue value) => value.AsNumber() switch
-    {
-        null => ConstraintError.InvalidType,
-        { } d when d < MinValue => ConstraintError.BelowMinimum,
-        { } d when d > MaxValue => ConstraintError.AboveMaximum,
-        _ => null,
-    };
+    public override ConstraintError? Check(ElnebexValue value) => CheckRange(value, MinValue, MaxValue);
 }
 
 public class ConstraintFloatRange : ElnebexParameterConstraint
@@ -51,13 +53,7 @@ public class ConstraintFloatRange : ElnebexParameterConstraint
     public double MinValue { get; set; }
     public double MaxValue { get; set; }
 
-    public override ConstraintError? Check(ElnebexValue value) => value.AsNumber() switch
-    {
-        null => ConstraintError.InvalidType,
-        { } d when d < MinValue => ConstraintError.BelowMinimum,
-        { } d when d > MaxValue => ConstraintError.AboveMaximum,
-        _ => null,
-    };
+    public override ConstraintError? Check(ElnebexValue value) => CheckRange(value, MinValue, MaxValue);
 }
 
 /// <summary>Bounds of both sides of an image, in pixels.</summary>
