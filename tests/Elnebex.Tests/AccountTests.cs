@@ -33,10 +33,10 @@ public class AccountTests : IClassFixture<StandIn>
 
     private static string NewEmail() => $"user{Guid.NewGuid():N}@example.com";
 
-    private static async Task<string> RequestLink(IRenderedComponent<MainLayout> cut, string email)
+    private static async Task<string> RequestLink(IRenderedComponent<MainLayout> cut, string email, string captcha = null)
     {
         var form = cut.FindComponent<AccountLoggedOut>();
-        await form.InvokeAsync(() => form.Instance.OnTurnstileSuccess("stand-in-login-" + Guid.NewGuid()));
+        await form.InvokeAsync(() => form.Instance.OnTurnstileSuccess(captcha ?? "stand-in-login-" + Guid.NewGuid()));
         form.Find("input[type=email]").Change(email);
         form.FindAll("button").First(b => b.TextContent.Contains("Login")).Click();
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".mud-dialog")), Wait);
@@ -59,6 +59,7 @@ public class AccountTests : IClassFixture<StandIn>
         var email = NewEmail();
 
         Assert.Contains("Please enter a valid email address", await RequestLink(cut, "not-an-email"));
+        Assert.Contains("Invalid captcha", await RequestLink(cut, email, captcha: "forged"));
         Assert.Contains("Login link sent!", await RequestLink(cut, email));
         Assert.Contains("Login link sent!", await RequestLink(cut, email));
         Assert.Contains("Login link sent!", await RequestLink(cut, email));
