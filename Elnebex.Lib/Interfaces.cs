@@ -5,7 +5,5 @@ public interface IElnebexImage
 {
     int Width { get; }
     int Height { get; }
-    Task<IElnebexImage> ResizeAsync(int width, int height);
-    IElnebexImage Resize(int w, int h);
     Stream Serialize();
 }

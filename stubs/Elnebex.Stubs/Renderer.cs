@@ -19,8 +19,6 @@ public class StubImage : IElnebexImage
     public byte[] Data { get; }
     public int Width { get; }
     public int Height { get; }
-    public Task<IElnebexImage> ResizeAsync(int width, int height) => Task.FromResult(Resize(width, height));
-    public IElnebexImage Resize(int w, int h) => new StubImage(Renderer.Png(w, h, Data));
     public Stream Serialize() => new MemoryStream(Data);
 }
 

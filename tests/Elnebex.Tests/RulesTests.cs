@@ -23,7 +23,7 @@ public class RulesTests
         {
             ["count"] = ElnebexValue.Float(3.7),
             ["seed"] = ElnebexValue.Seed(42),
-            ["model"] = ElnebexValue.Enum("rpg_5"),
+            ["model"] = new ElnebexValue { Type = ElnebexType.Enum, Value = "rpg_5" },
             ["steps"] = ElnebexValue.String("12"),
         };
         var read = JsonSerializer.Deserialize<ElnebexValueMap>(JsonSerializer.Serialize(map));

@@ -32,7 +32,6 @@ public class ElnebexValue
     public static ElnebexValue Float(double value) => new() { Type = ElnebexType.Float, Value = value };
     public static ElnebexValue Bool(bool value) => new() { Type = ElnebexType.Bool, Value = value };
     public static ElnebexValue Seed(long value) => new() { Type = ElnebexType.Seed, Value = value };
-    public static ElnebexValue Enum(string value) => new() { Type = ElnebexType.Enum, Value = value };
     public static ElnebexValue Image(IElnebexImage value) => new() { Type = ElnebexType.Image, Value = value };
 
     /// <summary>The value as text, as it is sent in a form field.</summary>
