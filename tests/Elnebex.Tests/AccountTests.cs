@@ -82,8 +82,8 @@ public class AccountTests : IClassFixture<StandIn>
         Assert.Contains(other.Services.GetRequiredService<ISnackbar>().ShownSnackbars, s => s.Message.StartsWith("Failed to log in."));
 
         OpenLogin(ctx, token);
-        await TestHost.WaitUntil(() => ctx.Controller.IsLoggedIn());
-        Assert.EndsWith("/account", ctx.Services.GetRequiredService<NavigationManager>().Uri);
+        await TestHost.WaitUntil(() => ctx.Services.GetRequiredService<NavigationManager>().Uri.EndsWith("/account"));
+        Assert.True(ctx.Controller.IsLoggedIn());
 
         await ctx.Renderer.Dispatcher.InvokeAsync(ctx.Controller.Logout);
         OpenLogin(ctx, token);
