@@ -176,9 +176,10 @@ public class LayoutTests : IClassFixture<LiveStandIn>
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "elnebexAds.newVideo");
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "elnebexAds.newStandAlonePlayer");
 
+        var before = _server.State.Probes.Count;
         await video.InvokeAsync(() => video.Instance.OnJsCallback("{\"videoAdStarted\":true}"));
         FreestarPrimis.OnPrimisCallback("adStarted", "{\"placement\":\"x\"}");
-        await TestHost.WaitUntil(() => _server.State.Probes.Any(p => p.Contains("\"video_new\"")) && _server.State.Probes.Any(p => p.Contains("\"adStarted\"")));
+        await TestHost.WaitUntil(() => _server.State.Probes.Skip(before).Any(p => p.Contains("\"video_new\"")) && _server.State.Probes.Skip(before).Any(p => p.Contains("\"adStarted\"")));
 
         await cut.InvokeAsync(() => ctx.Controller.UpdatePowerMode(true));
         ctx.LogIn($"ads{Guid.NewGuid():N}@example.com", 1m);

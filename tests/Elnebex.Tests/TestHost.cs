@@ -43,6 +43,12 @@ public class LiveStandIn : StandIn
 /// <summary>A bUnit context with the services Program registers, its HttpClient sent to the stand-in.</summary>
 public class TestHost : BunitContext
 {
+    /// <summary>Waits without a timeout of their own also hold on a cold start or a loaded machine.</summary>
+    static TestHost()
+    {
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+    }
+
     public StandIn Server { get; }
 
     public TestHost(StandIn server = null, HttpMessageHandler handler = null)
@@ -53,6 +59,7 @@ public class TestHost : BunitContext
         Services.AddBlazoredLocalStorage();
         var http = server?.CreateClient() ?? new HttpClient(handler ?? new ScriptedHandler());
         ElnebexWebClientConf.Default.ApiUrl = "http://localhost";
+        ElnebexWebClientConf.Default.StaticUrl = "http://localhost/static";
         Services.AddSingleton(http);
         Services.AddSingleton(new ElnebexClientInfo { IsClientSide = true });
         Services.AddScoped<ElnebexClientController>();
