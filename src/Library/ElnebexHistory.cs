@@ -301,15 +301,17 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
                 return new TableData<ElnebexEntry>();
             }
 
+            // Indexes count every entry: with a filter, the matching entries are fetched and paged here
+            var isFiltered = FilterType != null || FilterFromTime != null;
             var fts = new PostAccountTx()
             {
                 Input = new TxFilter(null, null, null, null, null, resultsPerPage: 100, requiresValidation: true)
                 {
                     FromTime = FilterFromTime,
                     Descending = true,
-                    Count = state.PageSize
+                    Count = isFiltered ? (int)(_latestIndex + 1) : state.PageSize
                 ,
-                    ToIndex = _latestIndex - (state.Page * state.PageSize)
+                    ToIndex = isFiltered ? _latestIndex : _latestIndex - (state.Page * state.PageSize)
                 ,
                     Type = FilterType
                 }
@@ -318,8 +320,8 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
             await Controller.AccountApiClient.Call(fts);
 
             TableData<ElnebexEntry> _data;
-            _data = new TableData<ElnebexEntry>() { Items = fts.Output };
-            _data.TotalItems = (int)(_latestIndex + 1);
+            _data = new TableData<ElnebexEntry>() { Items = isFiltered ? fts.Output.Skip(state.Page * state.PageSize).Take(state.PageSize) : fts.Output };
+            _data.TotalItems = isFiltered ? fts.Output.Length : (int)(_latestIndex + 1);
 
             Console.WriteLine($"Loading page {state.Page} with {state.PageSize} items (lastEntry= {_latestIndex}), " +
                 $"ToIdx: {fts.Input.ToIndex}");
@@ -363,7 +365,7 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
             });
 
             var retrier = new Retrier(RetryParameters.DefaultInfinite);
-            return retrier.RunProcessing(t, CancellationToken.None);
+            return retrier.RunProcessing(t, token);
         }
 
         private async Task OnClickRefresh()
@@ -378,7 +380,7 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
                 _tableView.CurrentPage = 0;
                 await _tableView.ReloadServerData();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 Controller.DisplayError(ex);
             }

@@ -1,6 +1,8 @@
+using System.Net;
 using System.Net.Http.Headers;
 using Bunit;
 using Elnebex.Lib.Objects.Functions;
+using Elnebex.Lib.Objects.Records;
 using Elnebex.Web.Client;
 using Elnebex.Web.Client.Pages;
 using Elnebex.Web.Client.Shared;
@@ -133,6 +135,48 @@ public class AccountTests : IClassFixture<StandIn>
         cut.FindAll("button").First(b => b.TextContent.Contains("Log out")).Click();
         cut.WaitForAssertion(() => cut.FindComponent<AccountLoggedOut>());
         Assert.False(ctx.Controller.IsLoggedIn());
+    }
+
+    [Fact]
+    public async Task History_FilteredByType_PagesThroughTheMatchingEntriesOnly()
+    {
+        await using var ctx = NewHost();
+        var email = NewEmail();
+        var account = _server.State.GetOrCreateAccount(email);
+        for (var i = 0; i < 22; i++)
+        {
+            _server.State.AddEntry(account, i % 2 == 0 ? "deposit" : "job", 1m, new());
+        }
+        ctx.LogIn(email, 0m);
+
+        var cut = ctx.RenderInLayout<ElnebexHistory>(new() { ["FilterType"] = "deposit" });
+
+        cut.WaitForAssertion(() => Assert.Equal(10, cut.FindAll("tbody tr").Count), Wait);
+        Assert.All(cut.FindAll("tbody tr"), r => Assert.Contains("deposit", r.TextContent));
+        Assert.Contains("1-10 of 11", string.Concat(cut.FindComponent<MudTablePager>().Nodes.Select(n => n.TextContent)));
+        cut.FindAll(".mud-table-pagination-actions button").Last().Click();
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("tbody tr")), Wait);
+        Assert.Contains("1.0000", cut.Find("tbody tr").TextContent);
+    }
+
+    [Fact]
+    public async Task History_Left_StopsRetryingAFailingLoad()
+    {
+        var handler = new ScriptedHandler();
+        for (var i = 0; i < 10; i++)
+        {
+            handler.Then(HttpStatusCode.InternalServerError);
+        }
+        await using var ctx = new TestHost(handler: handler);
+        ctx.Controller.State.LastEntry = new ElnebexEntry { Index = 3 };
+        ctx.RenderInLayout<ElnebexHistory>();
+        await TestHost.WaitUntil(() => handler.Calls > 0);
+
+        await ctx.DisposeComponentsAsync();
+        var calls = handler.Calls;
+        await Task.Delay(2500);
+
+        Assert.Equal(calls, handler.Calls);
     }
 
     [Fact]

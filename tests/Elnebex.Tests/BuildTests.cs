@@ -1,8 +1,10 @@
+using System.Globalization;
 using Bunit;
 using Elnebex.Lib.Objects.Functions;
 using Elnebex.Web.Client;
 using Elnebex.Web.Client.Shared;
 using Elnebex.Web.Client.Shared.Inputs;
+using MudBlazor;
 
 namespace Elnebex.Tests;
 
@@ -42,5 +44,43 @@ public class BuildTests
         Assert.Single(cut.FindComponents<InAspectRatio>());
         Assert.Single(cut.FindComponents<InLora>());
         Assert.Equal("text2image_flux", ctx.Controller.State.CurrentActiveFunction);
+    }
+
+    [Fact]
+    public async Task FunctionPage_InACommaCulture_ReadsTheDotFormattedSettings()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            await using var ctx = new TestHost();
+            var cut = ctx.RenderInLayout<FunctionPage>(new() { ["FunctionId"] = "controlnet" });
+
+            var guidance = cut.FindComponents<InSlider<double>>().Single(s => s.Instance.UiInput.Id == "guidance");
+            Assert.Equal(0.5, guidance.FindComponent<MudSlider<double>>().Instance.Step);
+            var values = new ElnebexValueMap();
+            foreach (var widget in cut.FindComponents<MultiInput>().SelectMany(m => m.Instance.EnumerateWidgets()))
+            {
+                widget.GetValue(values);
+            }
+            Assert.Equal((7.0, 512.0), (values["guidance"].AsNumber(), values["width"].AsNumber()));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public async Task MultiInput_ShowsAFreeOnlyInput_OnlyInFreeMode()
+    {
+        await using var ctx = new TestHost();
+        var input = new ElnebexUiInput { Id = "note", Type = ElnebexType.String, WidgetKind = ElnebexUiWidget.Text, Visibility = ElnebexVisibility.VisibleIfFree };
+
+        var cut = ctx.Render<MultiInput>(p => p.Add(m => m.Parameters, new[] { input }).Add(m => m.IsFree, true));
+        Assert.DoesNotContain("d-none", cut.Find(".mud-container").ClassName);
+
+        cut.Render(p => p.Add(m => m.IsFree, false));
+        Assert.Contains("d-none", cut.Find(".mud-container").ClassName);
     }
 }

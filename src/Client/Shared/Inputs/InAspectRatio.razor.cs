@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Elnebex.Lib;
 using Elnebex.Lib.Objects;
 using Elnebex.Lib.Objects.Functions;
@@ -74,7 +75,7 @@ public partial class InAspectRatio : InBase
 
     protected override void OnInitialized()
     {
-        double multiplier = double.Parse(UiInput.Conf["multiplier"]);
+        double multiplier = double.Parse(UiInput.Conf["multiplier"], CultureInfo.InvariantCulture);
         var resolutions = FluxResolutions;
 
         MinPixels   = int.Parse(UiInput.Conf["min"]);

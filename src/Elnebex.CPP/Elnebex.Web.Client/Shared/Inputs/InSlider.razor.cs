@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Elnebex.Lib.Meta;
 using Elnebex.Lib.Objects.Functions;
 using MudBlazor;
@@ -87,8 +88,8 @@ public partial class InSlider<T> : InBase where T : struct, IComparable<T>, Syst
     private T Parse(string? input)
     {
         if (string.IsNullOrEmpty(input)) return default!;
-        if(typeof(T)==typeof(double)) return (T)((object)double.Parse(input!));
-        if(typeof(T)==typeof(long)) return (T)((object)long.Parse(input!));
+        if(typeof(T)==typeof(double)) return (T)((object)double.Parse(input!, CultureInfo.InvariantCulture));
+        if(typeof(T)==typeof(long)) return (T)((object)long.Parse(input!, CultureInfo.InvariantCulture));
         throw new NotSupportedException(typeof(T).FullName);
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Elnebex.Lib.Meta;
 using Elnebex.Lib.Objects.Functions;
 using Elnebex.Lib.Objects.Functions.Constraints;
@@ -43,7 +44,7 @@ public partial class InSliderPercentage : InBase
     private double Parse(string? input)
     {
         if (string.IsNullOrEmpty(input)) return 0;
-        return double.Parse(input);
+        return double.Parse(input, CultureInfo.InvariantCulture);
     }
 
     private MudNumericField<double> _numericField;

@@ -43,9 +43,9 @@ public class MultiInput : ComponentBase
         else return false;
     }
 
-    private static string GetDisplayClass(ElnebexUiInput elnebexUiInput)
+    private string GetDisplayClass(ElnebexUiInput elnebexUiInput)
     {
-        if (elnebexUiInput.Visibility.HasFlag(ElnebexVisibility.Visible) || elnebexUiInput.Visibility.HasFlag(ElnebexVisibility.VisibleIfFree))
+        if (IsVisible(elnebexUiInput))
         {
             return "";
         }
