@@ -16,7 +16,6 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 
-// ReSharper disable once CheckNamespace
 namespace Elnebex.Web.Client;
 
 public class App : ComponentBase
@@ -65,8 +64,7 @@ public class App : ComponentBase
 
     public static ElnebexFunction GetFunction(string functionId)
     {
-        var function = Builtin.Functions[functionId];
-        return function;
+        return Builtin.Functions[functionId];
     }
 
     public static ElnebexUiView GetDefaultFunctionView(string functionId)

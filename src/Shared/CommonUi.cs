@@ -30,8 +30,8 @@ public class ElnebexValueDisplay : ComponentBase
             var b64 = ((JsonElement)actualValue).GetString();
             b64 = ElnebexBrowserImage.WrapBase64("image/png", b64);
             __builder.OpenComponent<ImageOutput>(0);
-            __builder.AddAttribute(1, "Image", (object?)b64);
-            __builder.AddAttribute(2, "Class", (object?)"");
+            __builder.AddAttribute(1, "Image", b64);
+            __builder.AddAttribute(2, "Class", "");
             __builder.CloseComponent();
             return;
         }
@@ -39,8 +39,8 @@ public class ElnebexValueDisplay : ComponentBase
         if (Value.Type == ElnebexType.StringList || Value.Type == ElnebexType.IntList)
         {
             __builder.OpenComponent<MudPaper>(3);
-            __builder.AddAttribute(4, "Elevation", (object?)0);
-            __builder.AddAttribute(5, "Class", (object?)"");
+            __builder.AddAttribute(4, "Elevation", 0);
+            __builder.AddAttribute(5, "Class", "");
             __builder.AddAttribute(6, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 __builder2.AddContent(7, actualValue);
@@ -67,26 +67,26 @@ public class Explainer : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<MudStack>(0);
-        __builder.AddAttribute(1, "Spacing", (object?)0);
-        __builder.AddAttribute(2, "Class", (object?)"");
-        __builder.AddAttribute(3, "Justify", (object?)(Justify?)Justify.Center);
-        __builder.AddAttribute(4, "Style", (object?)"text-align:center; height: 100%;");
+        __builder.AddAttribute(1, "Spacing", 0);
+        __builder.AddAttribute(2, "Class", "");
+        __builder.AddAttribute(3, "Justify", Justify.Center);
+        __builder.AddAttribute(4, "Style", "text-align:center; height: 100%;");
         __builder.AddAttribute(5, "ChildContent", (RenderFragment)((__builder2) =>
         {
             __builder2.OpenComponent<MudImage>(6);
-            __builder2.AddAttribute(7, "Class", (object?)"mud-paper-outlined explainer-image");
-            __builder2.AddAttribute(8, "Src", (object?)Src);
-            __builder2.AddAttribute(9, "Fluid", (object?)false);
-            __builder2.AddAttribute(10, "Elevation", (object?)8);
-            __builder2.AddAttribute(11, "Width", (object?)Width);
-            __builder2.AddAttribute(12, "Height", (object?)Height);
+            __builder2.AddAttribute(7, "Class", "mud-paper-outlined explainer-image");
+            __builder2.AddAttribute(8, "Src", Src);
+            __builder2.AddAttribute(9, "Fluid", false);
+            __builder2.AddAttribute(10, "Elevation", 8);
+            __builder2.AddAttribute(11, "Width", Width);
+            __builder2.AddAttribute(12, "Height", Height);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(13, "\n    ");
             __builder2.OpenComponent<MudText>(14);
-            __builder2.AddAttribute(15, "Class", (object?)"explainer-caption");
-            __builder2.AddAttribute(16, "Typo", (object?)Typo.caption);
-            __builder2.AddAttribute(17, "Align", (object?)Align.Center);
-            __builder2.AddAttribute(18, "Style", (object?)"");
+            __builder2.AddAttribute(15, "Class", "explainer-caption");
+            __builder2.AddAttribute(16, "Typo", Typo.caption);
+            __builder2.AddAttribute(17, "Align", Align.Center);
+            __builder2.AddAttribute(18, "Style", "");
             __builder2.AddAttribute(19, "ChildContent", (RenderFragment)((__builder3) =>
             {
                 __builder3.AddContent(20, ChildContent);
@@ -188,18 +188,18 @@ public class JobThumbnail : ComponentBase, IDisposable
             __builder.AddAttribute(1, "Style", "display: inline-block;");
             __builder.AddAttribute(2, "Width", "128px");
             __builder.AddAttribute(3, "Height", "128px");
-            __builder.AddAttribute(4, "SkeletonType", (object?)SkeletonType.Rectangle);
+            __builder.AddAttribute(4, "SkeletonType", SkeletonType.Rectangle);
             __builder.CloseComponent();
             return;
         }
 
         __builder.OpenElement(5, "div");
-        __builder.AddAttribute(6, "class", (object?)"thumb-container");
+        __builder.AddAttribute(6, "class", "thumb-container");
         __builder.AddAttribute(7, "b-daurnpjbgr");
         __builder.OpenElement(8, "img");
         __builder.AddAttribute(9, "src", _imgUrl);
         __builder.AddAttribute(10, "alt");
-        __builder.AddAttribute(11, "class", (object?)"mud-elevation-8");
+        __builder.AddAttribute(11, "class", "mud-elevation-8");
         __builder.AddAttribute(12, "b-daurnpjbgr");
         __builder.CloseElement();
         __builder.CloseElement();

@@ -303,7 +303,7 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
 
             // Indexes count every entry: with a filter, the matching entries are fetched and paged here
             var isFiltered = FilterType != null || FilterFromTime != null;
-            var fts = new PostAccountTx()
+            var txRequest = new PostAccountTx()
             {
                 Input = new TxFilter(null, null, null, null, null, resultsPerPage: 100, requiresValidation: true)
                 {
@@ -317,15 +317,14 @@ _jobDisplayDrawer = (JobDisplayDrawer)__value;
                 }
             };
 
-            await Controller.AccountApiClient.Call(fts);
+            await Controller.AccountApiClient.Call(txRequest);
 
-            TableData<ElnebexEntry> _data;
-            _data = new TableData<ElnebexEntry>() { Items = isFiltered ? fts.Output.Skip(state.Page * state.PageSize).Take(state.PageSize) : fts.Output };
-            _data.TotalItems = isFiltered ? fts.Output.Length : (int)(_latestIndex + 1);
+            var data = new TableData<ElnebexEntry>() { Items = isFiltered ? txRequest.Output.Skip(state.Page * state.PageSize).Take(state.PageSize) : txRequest.Output };
+            data.TotalItems = isFiltered ? txRequest.Output.Length : (int)(_latestIndex + 1);
 
             Console.WriteLine($"Loading page {state.Page} with {state.PageSize} items (lastEntry= {_latestIndex}), " +
-                $"ToIdx: {fts.Input.ToIndex}");
-            return _data;
+                $"ToIdx: {txRequest.Input.ToIndex}");
+            return data;
         }
 
         Color GetChipColor(string valueType)

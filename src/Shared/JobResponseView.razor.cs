@@ -15,15 +15,15 @@ public class JobResponseView : ComponentBase
         if (_job != null)
         {
             __builder.OpenComponent<JobDisplayFiles>(0);
-            __builder.AddAttribute(1, "Entry", (Elnebex.Lib.Objects.Records.ElnebexEntry)(_job.Tx));
+            __builder.AddAttribute(1, "Entry", _job.Tx);
             __builder.AddAttribute(2, "FileId", "file.output");
             __builder.CloseComponent();
         }
         else if (_imageBase64 != null)
         {
             __builder.OpenComponent<ImageOutput>(3);
-            __builder.AddAttribute(4, "Image", (string)_imageBase64);
-            __builder.AddAttribute(5, "DownloadFilename", (string)_imageFilename);
+            __builder.AddAttribute(4, "Image", _imageBase64);
+            __builder.AddAttribute(5, "DownloadFilename", _imageFilename);
             __builder.CloseComponent();
         }
     }
@@ -45,9 +45,7 @@ public class JobResponseView : ComponentBase
 
                 break;
             case "application/json":
-                var tx = await msg.Content.ReadFromJsonAsync<JobSubmitResponse>();
-
-                _job = tx;
+                _job = await msg.Content.ReadFromJsonAsync<JobSubmitResponse>();
                 break;
         }
 

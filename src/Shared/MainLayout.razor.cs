@@ -46,12 +46,11 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
-        MudBlazor.MudTheme theme = null;
-        theme = new MudBlazor.MudTheme();
+        var theme = new MudBlazor.MudTheme();
         theme.PaletteDark.Primary = new MudBlazor.Utilities.MudColor("#1976D2");
         __builder.OpenComponent(0, typeof(MudBlazor.MudThemeProvider));
-        __builder.AddAttribute(1, "IsDarkMode", (bool)(true));
-        __builder.AddAttribute(2, "Theme", (MudBlazor.MudTheme)(theme));
+        __builder.AddAttribute(1, "IsDarkMode", true);
+        __builder.AddAttribute(2, "Theme", theme);
         __builder.CloseComponent();
         __builder.OpenComponent(3, typeof(MudBlazor.MudPopoverProvider));
         __builder.CloseComponent();
@@ -67,14 +66,14 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
             __builder3.OpenComponent(11, typeof(MudBlazor.MudLayout));
             __builder3.AddAttribute(12, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder4 => {
                 __builder4.OpenComponent(13, typeof(MudBlazor.MudAppBar));
-                __builder4.AddAttribute(14, "Fixed", (bool)(true));
-                __builder4.AddAttribute(15, "Elevation", (int)(0));
+                __builder4.AddAttribute(14, "Fixed", true);
+                __builder4.AddAttribute(15, "Elevation", 0);
                 __builder4.AddAttribute(16, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder5 =>
                 {
                     __builder5.OpenComponent(17, typeof(MudBlazor.MudIconButton));
-                    __builder5.AddAttribute(18, "Icon", (string)("<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 18h18v-2H3v2zm0-5h18v-2H3v2zm0-7v2h18V6H3z\"/>"));
-                    __builder5.AddAttribute(19, "Color", (MudBlazor.Color)(MudBlazor.Color.Inherit));
-                    __builder5.AddAttribute(20, "Edge", (MudBlazor.Edge)(MudBlazor.Edge.Start));
+                    __builder5.AddAttribute(18, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 18h18v-2H3v2zm0-5h18v-2H3v2zm0-7v2h18V6H3z\"/>");
+                    __builder5.AddAttribute(19, "Color", MudBlazor.Color.Inherit);
+                    __builder5.AddAttribute(20, "Edge", MudBlazor.Edge.Start);
                     __builder5.AddAttribute(21, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (e) => { DrawerToggle(); return; }));
                     __builder5.CloseComponent();
                     __builder5.AddMarkupContent(22, "\n            ");
@@ -91,7 +90,7 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
                     __builder5.OpenComponent(28, typeof(Elnebex.Web.Client.Shared.PowerSwitch));
                     __builder5.CloseComponent();
                     __builder5.OpenComponent(29, typeof(MudBlazor.MudHidden));
-                    __builder5.AddAttribute(30, "Breakpoint", (MudBlazor.Breakpoint)(MudBlazor.Breakpoint.MdAndUp));
+                    __builder5.AddAttribute(30, "Breakpoint", MudBlazor.Breakpoint.MdAndUp);
                     __builder5.AddAttribute(31, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder6 =>
                     {
                         if (Controller.IsFunctionActive())
@@ -107,9 +106,9 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
                 __builder4.CloseComponent();
                 __builder4.AddMarkupContent(33, "\n        \n        ");
                 __builder4.OpenComponent(34, typeof(MudBlazor.MudDrawer));
-                __builder4.AddAttribute(35, "Color", (MudBlazor.Color)(MudBlazor.Color.Surface));
-                __builder4.AddAttribute(36, "Elevation", (int)(1));
-                __builder4.AddAttribute(37, "Open", (bool)(_drawerOpen));
+                __builder4.AddAttribute(35, "Color", MudBlazor.Color.Surface);
+                __builder4.AddAttribute(36, "Elevation", 1);
+                __builder4.AddAttribute(37, "Open", _drawerOpen);
                 __builder4.AddAttribute(38, "OpenChanged", EventCallback.Factory.Create<bool>(this, (bool __value) => _drawerOpen = __value));
                 __builder4.AddAttribute(39, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder5 =>
                 {
@@ -119,7 +118,7 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
                         __builder6.AddMarkupContent(42, "<img alt=\"Logo\" src=\"https://static.elnebex.com/favicon_64.webp\" loading=\"lazy\" class=\"mud-image object-fill object-center rounded-lg mud-paper-outlined\" style=\"margin-right: 1rem;\" width=\"40\" height=\"40\">\n                \n                ");
                         __builder6.OpenComponent(43, typeof(MudBlazor.MudText));
                         __builder6.AddAttribute(44, "Style", "margin-top: 4px");
-                        __builder6.AddAttribute(45, "Typo", (MudBlazor.Typo)(MudBlazor.Typo.h6));
+                        __builder6.AddAttribute(45, "Typo", MudBlazor.Typo.h6);
                         __builder6.AddAttribute(46, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder7 =>
                         {
                             __builder7.AddContent(47, "Elnebex");
@@ -143,7 +142,7 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
                     __builder5.CloseComponent();
                     __builder5.AddMarkupContent(58, "\n            \n\n            ");
                     __builder5.OpenComponent(59, typeof(MudBlazor.MudContainer));
-                    __builder5.AddAttribute(60, "MaxWidth", (MudBlazor.MaxWidth)(MudBlazor.MaxWidth.False));
+                    __builder5.AddAttribute(60, "MaxWidth", MudBlazor.MaxWidth.False);
                     __builder5.AddAttribute(61, "Class", "my-5 pt-5 pl-0 pr-0");
                     __builder5.AddAttribute(62, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder6 =>
                     {
@@ -169,7 +168,7 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
         __builder.AddAttribute(70, "MessageContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent(71, typeof(MudBlazor.MudText));
-            __builder2.AddAttribute(72, "Typo", (MudBlazor.Typo)(MudBlazor.Typo.body1));
+            __builder2.AddAttribute(72, "Typo", MudBlazor.Typo.body1);
             __builder2.AddAttribute(73, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
             {
                 __builder3.AddMarkupContent(74, "If you want fast generation times and more options, you can buy a key through\n            RapidAPI and copy-paste it here to enjoy premium features from the Web App.");
@@ -190,9 +189,9 @@ public class MainLayout : LayoutComponentBase, IMyLayout, IDisposable
         __builder.AddAttribute(80, "YesButton", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent(81, typeof(MudBlazor.MudButton));
-            __builder2.AddAttribute(82, "Variant", (MudBlazor.Variant)(MudBlazor.Variant.Outlined));
-            __builder2.AddAttribute(83, "Color", (MudBlazor.Color)(MudBlazor.Color.Success));
-            __builder2.AddAttribute(84, "StartIcon", (string)("<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M2.01 21L23 12 2.01 3 2 10l15 2-15 2z\"/>"));
+            __builder2.AddAttribute(82, "Variant", MudBlazor.Variant.Outlined);
+            __builder2.AddAttribute(83, "Color", MudBlazor.Color.Success);
+            __builder2.AddAttribute(84, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M2.01 21L23 12 2.01 3 2 10l15 2-15 2z\"/>");
             __builder2.AddAttribute(85, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
             {
                 __builder3.AddContent(86, "OK");

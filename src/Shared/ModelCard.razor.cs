@@ -21,22 +21,22 @@ public class ModelCard : ComponentBase
         {
             __builder.OpenComponent(3, typeof(MudBlazor.MudImage));
             __builder.AddAttribute(4, "Alt", "Thumbnail");
-            __builder.AddAttribute(5, "Elevation", (int)(8));
-            __builder.AddAttribute(6, "Src", (string)(thumb));
-            __builder.AddAttribute(7, "Width", (System.Nullable<int>)(128));
-            __builder.AddAttribute(8, "Height", (System.Nullable<int>)(128));
+            __builder.AddAttribute(5, "Elevation", 8);
+            __builder.AddAttribute(6, "Src", thumb);
+            __builder.AddAttribute(7, "Width", 128);
+            __builder.AddAttribute(8, "Height", 128);
             __builder.CloseComponent();
         }
         else
         {
             __builder.OpenElement(9, "a");
-            __builder.AddAttribute(10, "href", (string)(target));
+            __builder.AddAttribute(10, "href", target);
             __builder.OpenComponent(11, typeof(MudBlazor.MudImage));
             __builder.AddAttribute(12, "Alt", "Thumbnail");
-            __builder.AddAttribute(13, "Elevation", (int)(8));
-            __builder.AddAttribute(14, "Src", (string)(thumb));
-            __builder.AddAttribute(15, "Width", (System.Nullable<int>)(128));
-            __builder.AddAttribute(16, "Height", (System.Nullable<int>)(128));
+            __builder.AddAttribute(13, "Elevation", 8);
+            __builder.AddAttribute(14, "Src", thumb);
+            __builder.AddAttribute(15, "Width", 128);
+            __builder.AddAttribute(16, "Height", 128);
             __builder.CloseComponent();
             __builder.CloseElement();
         }
@@ -44,7 +44,7 @@ public class ModelCard : ComponentBase
         __builder.OpenElement(17, "div");
         __builder.OpenComponent(18, typeof(MudBlazor.MudText));
         __builder.AddAttribute(19, "Style", "line-height: 15px;");
-        __builder.AddAttribute(20, "Typo", (MudBlazor.Typo)(MudBlazor.Typo.button));
+        __builder.AddAttribute(20, "Typo", MudBlazor.Typo.button);
         __builder.AddAttribute(21, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
         {
             __builder2.AddContent(22, Model.GetNameWithCategories());

@@ -35,7 +35,7 @@ namespace Elnebex.Web.Client.Shared
                     __builder2.AddMarkupContent(13, "<span style=\"vertical-align: middle;\">Secured by</span>\n            ");
                     __builder2.OpenComponent<global::MudBlazor.MudImage>(14);
                     __builder2.AddAttribute(15, "Src", "/img/stripe_white.png");
-                    __builder2.AddAttribute(16, "Height", (int?)(20));
+                    __builder2.AddAttribute(16, "Height", 20);
                     __builder2.AddAttribute(17, "Style", "vertical-align: middle;");
                     __builder2.CloseComponent();
                     __builder2.CloseElement();

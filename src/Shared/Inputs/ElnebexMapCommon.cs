@@ -78,9 +78,9 @@ public class InCheckbox : InBase
     {
         __builder.OpenElement(0, "div");
         __builder.OpenComponent<MudSwitch<bool>>(1);
-        __builder.AddAttribute(2, "Color", (object?)Color.Primary);
-        __builder.AddAttribute(3, "Label", (object?)GetHumanValue());
-        __builder.AddAttribute(4, "Value", (object?)Value);
+        __builder.AddAttribute(2, "Color", Color.Primary);
+        __builder.AddAttribute(3, "Label", GetHumanValue());
+        __builder.AddAttribute(4, "Value", Value);
         __builder.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<bool>(this, __value => Value = __value));
         __builder.CloseComponent();
         __builder.CloseElement();
@@ -118,8 +118,8 @@ public class InImage : InBase
         var constraints = GetActiveConstraints()?.Get<ConstraintImageSize>();
 
         __builder.OpenComponent<Uploader>(0);
-        __builder.AddAttribute(1, "ImgMaxWidth", (object?)(constraints?.Max ?? 512));
-        __builder.AddAttribute(2, "ImgMaxHeight", (object?)(constraints?.Max ?? 512));
+        __builder.AddAttribute(1, "ImgMaxWidth", constraints?.Max ?? 512);
+        __builder.AddAttribute(2, "ImgMaxHeight", constraints?.Max ?? 512);
         __builder.AddComponentReferenceCapture(3, (object? __value) => _uploader = (Uploader?)__value);
         __builder.CloseComponent();
     }

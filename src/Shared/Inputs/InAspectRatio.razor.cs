@@ -230,7 +230,7 @@ public partial class InAspectRatio : InBase
         Vec2Int pix = new Vec2Int(_width, _height);
         double aspectRat = (double)pix.X / pix.Y;
 
-        double mindDist = double.PositiveInfinity;
+        double minDist = double.PositiveInfinity;
         int minIdx = 0;
         for (int i=0; i < ValidResolutions.Length; ++i)
         {
@@ -238,9 +238,9 @@ public partial class InAspectRatio : InBase
             var dist = (double)res.X/res.Y - aspectRat;
 
             dist *= dist;
-            if (dist < mindDist)
+            if (dist < minDist)
             {
-                mindDist = dist;
+                minDist = dist;
                 minIdx = i;
             }
         }

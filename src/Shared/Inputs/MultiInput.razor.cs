@@ -16,19 +16,19 @@ public class MultiInput : ComponentBase
     [Parameter] public ElnebexUiInput[] Parameters { get; set; }
     [Parameter] public bool IsFree { get; set; } = true;
 
-    private Dictionary<string, InBase> _dynamic = new();
+    private Dictionary<string, InBase> _widgets = new();
 
-    private InBase _magic
+    private InBase _capturedWidget
     {
         set
         {
-            Console.WriteLine($"_dynamic: {value.UiInput.Id}: {value.IsFree}");
-            _dynamic[value.UiInput.Id] = value;
+            Console.WriteLine($"_widgets: {value.UiInput.Id}: {value.IsFree}");
+            _widgets[value.UiInput.Id] = value;
             StateHasChanged();
         }
     }
 
-    public IEnumerable<InBase> EnumerateWidgets() => _dynamic.Values;
+    public IEnumerable<InBase> EnumerateWidgets() => _widgets.Values;
 
     private string _preValue = "";
     private bool IsVisible(ElnebexUiInput input)
@@ -190,7 +190,7 @@ public class MultiInput : ComponentBase
         {
             builder.AddAttribute(34, "ImageUrl", GetSelectImageUrl(input));
         }
-        builder.AddComponentReferenceCapture(35, widget => _magic = (TWidget)widget);
+        builder.AddComponentReferenceCapture(35, widget => _capturedWidget = (TWidget)widget);
         builder.CloseComponent();
     }
 
