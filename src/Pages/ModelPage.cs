@@ -61,8 +61,8 @@ namespace Elnebex.Web.Client.Pages
                 builder.OpenComponent<MudStack>(7);
                 builder.AddAttribute(8, "Row", false);
                 builder.AddAttribute(9, "Spacing", 4);
-                builder.AddAttribute(10, "Justify", (Justify?)Justify.Center);
-                builder.AddAttribute(11, "AlignItems", (AlignItems?)AlignItems.Center);
+                builder.AddAttribute(10, "Justify", Justify.Center);
+                builder.AddAttribute(11, "AlignItems", AlignItems.Center);
                 builder.AddAttribute(12, "ChildContent", (RenderFragment)(stack =>
                 {
                     stack.OpenComponent<MudCard>(13);

@@ -24,8 +24,8 @@ namespace Elnebex.Web.Client.Pages
             builder.OpenComponent<MudStack>(0);
             builder.AddAttribute(1, "Row", false);
             builder.AddAttribute(2, "Spacing", 4);
-            builder.AddAttribute(3, "Justify", (Justify?)Justify.Center);
-            builder.AddAttribute(4, "AlignItems", (AlignItems?)AlignItems.Center);
+            builder.AddAttribute(3, "Justify", Justify.Center);
+            builder.AddAttribute(4, "AlignItems", AlignItems.Center);
             builder.AddAttribute(5, "ChildContent", (RenderFragment)(stack =>
             {
                 stack.OpenComponent<ModelCard>(6);

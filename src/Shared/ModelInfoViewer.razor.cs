@@ -37,30 +37,30 @@ public partial class ModelInfoViewer : ComponentBase
         if (_isLoading)
         {
             __builder.OpenComponent<MudBlazor.MudProgressLinear>(0);
-            __builder.AddAttribute(1, "Indeterminate", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddAttribute(2, "Size", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Size>(MudBlazor.Size.Small));
-            __builder.AddAttribute(3, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Success));
+            __builder.AddAttribute(1, "Indeterminate", true);
+            __builder.AddAttribute(2, "Size", MudBlazor.Size.Small);
+            __builder.AddAttribute(3, "Color", MudBlazor.Color.Success);
             __builder.CloseComponent();
         }
         else if (_modelInfo != null)
         {
             __builder.OpenComponent<MudBlazor.MudStack>(4);
-                __builder.AddAttribute(5, "Row", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+                __builder.AddAttribute(5, "Row", true);
                 __builder.AddAttribute(6, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
                     CivitImageInfo firstImage = GetFirstImage(_modelInfo?.info?.civitai?.data?.images);
                     if (firstImage != null) {
                         __builder2.OpenComponent<MudBlazor.MudImage>(7);
-                        __builder2.AddAttribute(8, "Width", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<int>>(110));
-                        __builder2.AddAttribute(9, "Height", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<int>>(110));
-                        __builder2.AddAttribute(10, "ObjectFit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.ObjectFit>(MudBlazor.ObjectFit.Cover));
-                        __builder2.AddAttribute(11, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(4));
-                        __builder2.AddAttribute(12, "Src", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(firstImage.url));
+                        __builder2.AddAttribute(8, "Width", 110);
+                        __builder2.AddAttribute(9, "Height", 110);
+                        __builder2.AddAttribute(10, "ObjectFit", MudBlazor.ObjectFit.Cover);
+                        __builder2.AddAttribute(11, "Elevation", 4);
+                        __builder2.AddAttribute(12, "Src", firstImage.url);
                         __builder2.CloseComponent();
                     }
                     __builder2.OpenElement(13, "div");
                         __builder2.OpenElement(14, "div");
                             __builder2.OpenComponent<MudBlazor.MudText>(15);
-                            __builder2.AddAttribute(16, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Typo>(MudBlazor.Typo.h6));
+                            __builder2.AddAttribute(16, "Typo", MudBlazor.Typo.h6);
                             __builder2.AddAttribute(17, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
                                 __builder3.AddContent(18, _modelInfo?.info?.civitai?.data?.model?.name);
                                 __builder3.AddContent(19, " ");
