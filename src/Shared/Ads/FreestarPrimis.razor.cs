@@ -73,15 +73,15 @@ public class FreestarPrimis : ComponentBase, IVideoAdComponent
             json = "{}";
         }
 
-        var x = new JsonObject();
-        x["primis"] = JsonSerializer.Deserialize<JsonNode>(json);
+        var eventData = new JsonObject();
+        eventData["primis"] = JsonSerializer.Deserialize<JsonNode>(json);
 
         if (_isFloating != null)
         {
-            x["is_floating"] = _isFloating.Value;
+            eventData["is_floating"] = _isFloating.Value;
         }
 
-        WebProbe.LogProbe(new ClientEventData("FreestarPrimis", eventId, x));
+        WebProbe.LogProbe(new ClientEventData("FreestarPrimis", eventId, eventData));
     }
 
 

@@ -35,8 +35,8 @@ public partial class CreateApiKeyDialog : ComponentBase
     {
         if (token != null)
         {
-            var nt = new CreateKeyRequest(Days, token);
-            MudDialog.Close(DialogResult.Ok(nt));
+            var request = new CreateKeyRequest(Days, token);
+            MudDialog.Close(DialogResult.Ok(request));
         }
     }
 }
