@@ -21,11 +21,11 @@ namespace Elnebex.Web.Client.Shared
             var sdxlModels = models["sdxl"];
             var sdxlLightningModels = models["sdxl_lightning"];
             var sdModels = models["sd"];
-            var sdInpaiting = models["sd-inpainting"];
+            var sdInpainting = models["sd-inpainting"];
             var fluxSchnellModels = models["flux_schnell"];
 
             builder.OpenComponent<ModelShowcaseList>(0);
-            builder.AddAttribute(1, "Models", (IList<KeyValuePair<string, ModelMetadata>>)fluxSchnellModels);
+            builder.AddAttribute(1, "Models", fluxSchnellModels);
             builder.AddAttribute(2, "Title", "Flux");
             builder.CloseComponent();
             builder.AddMarkupContent(3, "\n");
@@ -36,7 +36,7 @@ namespace Elnebex.Web.Client.Shared
             builder.CloseComponent();
 
             builder.OpenComponent<ModelShowcaseList>(7);
-            builder.AddAttribute(8, "Models", (IList<KeyValuePair<string, ModelMetadata>>)sdxlLightningModels);
+            builder.AddAttribute(8, "Models", sdxlLightningModels);
             builder.AddAttribute(9, "Title", "Stable Diffusion XL Lightning");
             builder.CloseComponent();
             builder.AddMarkupContent(10, "\n    ");
@@ -47,7 +47,7 @@ namespace Elnebex.Web.Client.Shared
             builder.CloseComponent();
 
             builder.OpenComponent<ModelShowcaseList>(14);
-            builder.AddAttribute(15, "Models", (IList<KeyValuePair<string, ModelMetadata>>)sdxlModels);
+            builder.AddAttribute(15, "Models", sdxlModels);
             builder.AddAttribute(16, "Title", "Stable Diffusion XL");
             builder.CloseComponent();
             builder.AddMarkupContent(17, "\n    ");
@@ -58,7 +58,7 @@ namespace Elnebex.Web.Client.Shared
             builder.CloseComponent();
 
             builder.OpenComponent<ModelShowcaseList>(21);
-            builder.AddAttribute(22, "Models", (IList<KeyValuePair<string, ModelMetadata>>)sdModels);
+            builder.AddAttribute(22, "Models", sdModels);
             builder.AddAttribute(23, "Title", "Stable Diffusion 1/2");
             builder.CloseComponent();
             builder.AddMarkupContent(24, "\n");
@@ -70,7 +70,7 @@ namespace Elnebex.Web.Client.Shared
             builder.AddMarkupContent(28, "\n");
 
             builder.OpenComponent<ModelShowcaseList>(29);
-            builder.AddAttribute(30, "Models", (IList<KeyValuePair<string, ModelMetadata>>)sdInpaiting);
+            builder.AddAttribute(30, "Models", sdInpainting);
             builder.AddAttribute(31, "Title", "Stable Diffusion Inpainting");
             builder.CloseComponent();
         }

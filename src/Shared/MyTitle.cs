@@ -139,8 +139,7 @@ namespace Elnebex.Web.Client.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            var title = HeadTitle;
-            Layout!.SetTitle(title);
+            Layout!.SetTitle(HeadTitle);
         }
 
         private static MarkupString RenderJsonLd(Dictionary<string, object> jsonLd)

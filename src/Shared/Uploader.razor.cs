@@ -47,8 +47,8 @@ namespace Elnebex.Web.Client.Shared {
                     Snackbar.Add("Cannot upload files of type \"" + e.File.ContentType + "\"", Severity.Error);
                     return;
                 }
-                if(e.File.Size > 20 * 1000000) {
-                    Snackbar.Add($"Cannot upload files larger than \"{20}\" MB", Severity.Error);
+                if(e.File.Size > ElnebexBrowserImage.MaxSize) {
+                    Snackbar.Add($"Cannot upload files larger than \"{ElnebexBrowserImage.MaxSize / 1_000_000}\" MB", Severity.Error);
                     return;
                 }
 

@@ -16,9 +16,9 @@ public partial class LicenseDialog : ComponentBase
 
     protected override void OnInitialized()
     {
-        StreamReader lics = AssemblyExt.LoadStreamReaderFromResource(Assembly.GetExecutingAssembly(), "text.license.txt");
+        StreamReader reader = AssemblyExt.LoadStreamReaderFromResource(Assembly.GetExecutingAssembly(), "text.license.txt");
 
-        LicenseText = lics.ReadToEnd();
+        LicenseText = reader.ReadToEnd();
     }
 
     //==========================================================================
