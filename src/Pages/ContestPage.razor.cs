@@ -173,8 +173,7 @@ public class ContestPage : ComponentBase
 
         try
         {
-            var votes = await new HttpClient().GetFromJsonAsync<Dictionary<string, long>>(UrlContestResults);
-            Votes = votes;
+            Votes = await new HttpClient().GetFromJsonAsync<Dictionary<string, long>>(UrlContestResults);
             Items = Items.OrderByDescending(x => Votes.GetValueOrDefault(x.Filename, 0L)).ToList();
         }
         catch (Exception e)
@@ -201,10 +200,9 @@ public class ContestPage : ComponentBase
 
     private string GetImageUrl(ContestItem contestItem)
     {
-        var pngFilename = Path.ChangeExtension(contestItem.Filename, ".webp");
+        var webpFilename = Path.ChangeExtension(contestItem.Filename, ".webp");
         var contestUrl = $"{App.Conf.StaticUrl}/samples/contest/flux";
-        var imageUrl = $"{contestUrl}/{pngFilename}";
-        return imageUrl;
+        return $"{contestUrl}/{webpFilename}";
     }
 
     private async Task OnClickVote(ContestItem contestItem)
