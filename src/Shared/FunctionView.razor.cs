@@ -100,8 +100,7 @@ public partial class FunctionView: ElnebexComponent // counts as a page
     public decimal? ComputeQuote()
     {
         var mapping = ExtractInputSilent(out _, true);
-        var quote = Function.Pricing.GetPrice(mapping, Function?.Metadata);
-        return quote;
+        return Function.Pricing.GetPrice(mapping, Function?.Metadata);
     }
 
     protected override void OnElnebexInitialized()

@@ -343,8 +343,6 @@ public partial class JobInstance : ComponentBase, IDisposable
 
     private static MultipartFormDataContent BuildHttpRequestContent(ElnebexValueMap input)
     {
-        string prompt = input.GetAsString("prompt");
-        string negativePrompt = input.GetAsString("negative_prompt") ?? "";
         var multipartBuilder = new MultipartBuilder();
 
         foreach (var (key, value) in input)
