@@ -77,9 +77,13 @@ public class ElnebexClientController
     {
         try
         {
+            var apiKey = State.Persistent.ApiKey;
             var call = new GetAccountTxLast();
             await AccountApiClient.Call(call);
-            TryUpdateEntry(call.Output);
+            if (State.Persistent.ApiKey == apiKey)
+            {
+                TryUpdateEntry(call.Output);
+            }
         }
         catch (Exception e)
         {

@@ -84,7 +84,7 @@ public class ContestPage : ComponentBase
                 content.AddAttribute(31, "Elevation", 8);
                 content.AddAttribute(32, "Outlined", true);
                 content.AddAttribute(33, "Class", "mb-4");
-                content.AddAttribute(34, "Style", GetPaperStyle(entryIdx, ContestOver));
+                content.AddAttribute(34, "Style", GetPaperStyle(entryIdx, ContestOver && Votes != null));
                 content.AddAttribute(35, "ChildContent", (RenderFragment)(paper => RenderEntry(paper, entry, entryIdx)));
                 content.CloseComponent();
             }
@@ -106,7 +106,7 @@ public class ContestPage : ComponentBase
             stack.AddAttribute(61, "Class", "ma-2");
             stack.AddAttribute(62, "ChildContent", (RenderFragment)(author =>
             {
-                author.AddContent(63, GetEntryEmoji(idx, ContestOver));
+                author.AddContent(63, GetEntryEmoji(idx, ContestOver && Votes != null));
                 author.AddContent(64, contestItem.Author);
             }));
             stack.CloseComponent();

@@ -173,7 +173,7 @@ public class ImageSizePreview : ElnebexComponent
         w *= 2;
         h *= 2;
 
-        return $"width: {w}rem; height: {h}rem;";
+        return FormattableString.Invariant($"width: {w}rem; height: {h}rem;");
     }
 }
 
@@ -243,7 +243,7 @@ public class JobThumbnail : ComponentBase, IDisposable
     {
         var url = new Uri(App.Conf.ApiUrl + "/web/file/thumbnail/?id=" + Id);
         var request = Controller.AccountApiClient.ToAuthenticatedHttpRequest(HttpMethod.Get, url, null);
-        var resp = await Controller.Http.SendAsync(request, _disposeToken.Token);
+        using var resp = await Controller.Http.SendAsync(request, _disposeToken.Token);
         resp.EnsureSuccessStatusCode();
         var bytes = await resp.Content.ReadAsByteArrayAsync();
         _imgUrl = ElnebexBrowserImage.GetImageBase64("image/webp", bytes);

@@ -32,6 +32,8 @@ public partial class ModelInfoViewer : ComponentBase
 
     private bool _isLoading = false;
 
+    private string _requestedHash;
+
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         if (_isLoading)
@@ -84,10 +86,12 @@ public partial class ModelInfoViewer : ComponentBase
     protected override async Task OnParametersSetAsync()
     {
         var hash = IdSha256?.Trim();
+        _requestedHash = hash;
 
         if (hash == null || !IsValidSha256Hex(hash))
         {
             _modelInfo = null;
+            _isLoading = false;
             StateHasChanged();
             return;
         }
@@ -97,12 +101,21 @@ public partial class ModelInfoViewer : ComponentBase
         StateHasChanged();
         try
         {
-            _modelInfo = await GetModelInfo(hash);
+            var modelInfo = await GetModelInfo(hash);
+            if (hash != _requestedHash)
+            {
+                return;
+            }
+            _modelInfo = modelInfo;
             _isLoading = false;
             StateHasChanged();
         }
         catch (Exception e)
         {
+            if (hash != _requestedHash)
+            {
+                return;
+            }
             _isLoading = false;
             StateHasChanged();
             Console.WriteLine(e);

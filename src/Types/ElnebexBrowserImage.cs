@@ -55,7 +55,7 @@ public class ElnebexBrowserImage : IElnebexImage
     /// </summary>
     public static async Task<string> GetImageBase64(IBrowserFile file, int maxSize)
     {
-      var stream = file.OpenReadStream(maxSize);
+      await using var stream = file.OpenReadStream(maxSize);
       var mem = new MemoryStream();
       await stream.CopyToAsync(mem);
       return GetImageBase64(file.ContentType, mem.ToArray());

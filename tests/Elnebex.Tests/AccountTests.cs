@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using Bunit;
 using Elnebex.Lib.Objects.Functions;
 using Elnebex.Lib.Objects.Records;
@@ -212,6 +213,36 @@ public class AccountTests : IClassFixture<StandIn>
         Assert.Contains("a paid cat", drawer.Markup);
         Assert.Contains("flux_1_schnell", drawer.Markup);
         Assert.Matches(@"text2image_flux_\d+\.png", drawer.FindComponent<ImageOutput>().Instance.DownloadFilename);
+    }
+
+    [Fact]
+    public async Task HistoryThumbnail_ShowsTheWebp_AndReleasesItsResponse()
+    {
+        var body = new TrackedStream(new byte[] { 1, 2, 3 });
+        await using var ctx = new TestHost(handler: new ScriptedHandler().Then(HttpStatusCode.OK, new StreamContent(body)));
+
+        var cut = ctx.Render<JobThumbnail>(p => p.Add(t => t.Id, "file1"));
+
+        cut.WaitForAssertion(() => Assert.Equal("data:image/webp;base64,AQID", cut.Find("img").GetAttribute("src")), Wait);
+        Assert.True(body.Disposed);
+    }
+
+    [Fact]
+    public async Task Logout_WhileTheLoginFetchRuns_TheOldBalanceStaysOut()
+    {
+        var release = new TaskCompletionSource();
+        var handler = new ScriptedHandler().ThenWait(release, HttpStatusCode.OK, JsonContent.Create(new ElnebexEntry { Index = 3, Balance = 5m }));
+        await using var ctx = new TestHost(handler: handler);
+
+        await ctx.Renderer.Dispatcher.InvokeAsync(() =>
+        {
+            ctx.Controller.LoginWithKey("old-key");
+            ctx.Controller.Logout();
+        });
+        release.SetResult();
+        await Task.Delay(300);
+
+        Assert.Null(ctx.Controller.State.LastEntry);
     }
 
     [Fact]

@@ -64,6 +64,9 @@ public class BuildTests
                 widget.GetValue(values);
             }
             Assert.Equal((7.0, 512.0), (values["guidance"].AsNumber(), values["width"].AsNumber()));
+
+            var preview = ctx.Render<ImageSizePreview>(p => p.Add(s => s.Width, 3).Add(s => s.Height, 4));
+            Assert.Equal("width: 1.5rem; height: 2rem;", preview.Find(".preview-inner").GetAttribute("style"));
         }
         finally
         {

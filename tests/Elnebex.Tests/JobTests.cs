@@ -164,6 +164,26 @@ public class JobTests : IClassFixture<StandIn>
         Assert.Empty(cut.FindComponents<JobInstance>());
     }
 
+    private class StreamFile(Stream stream) : Microsoft.AspNetCore.Components.Forms.IBrowserFile
+    {
+        public string Name => "image.png";
+        public DateTimeOffset LastModified => default;
+        public long Size => stream.Length;
+        public string ContentType => "image/png";
+        public Stream OpenReadStream(long maxAllowedSize, CancellationToken cancellationToken) => stream;
+    }
+
+    [Fact]
+    public async Task UploadedFile_IsReadAsADataUri_AndItsStreamClosed()
+    {
+        var stream = new TrackedStream(new byte[] { 1, 2, 3 });
+
+        var dataUri = await ElnebexBrowserImage.GetImageBase64(new StreamFile(stream), ElnebexBrowserImage.MaxSize);
+
+        Assert.Equal("data:image/png;base64,AQID", dataUri);
+        Assert.True(stream.Disposed);
+    }
+
     [Fact]
     public async Task Uploader_NonImageFile_IsRefusedWithItsMessage()
     {

@@ -7,6 +7,7 @@ using Elnebex.Web.Client.Pages;
 using Elnebex.Web.Client.Shared;
 using Elnebex.Web.Client.Shared.Ads;
 using Elnebex.Web.Client.Shared.Dialogs;
+using Elnebex.Web.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 
@@ -148,6 +149,19 @@ public class LayoutTests : IClassFixture<LiveStandIn>
     }
 
     [Fact]
+    public async Task Contest_ResultsUnavailable_ShowsTheEntriesWithoutMedalsOrFrames()
+    {
+        await using var ctx = NewHost();
+        ElnebexWebClientConf.Default.ApiUrl = _server.Address + "/unavailable";
+
+        var cut = ctx.RenderInLayout<ContestPage>();
+
+        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll(".mud-paper h6").Count), Wait);
+        Assert.DoesNotContain(cut.FindAll(".mud-paper h6"), h => h.TextContent.StartsWith("🥇"));
+        Assert.DoesNotContain("box-shadow", cut.Markup);
+    }
+
+    [Fact]
     public async Task Example_ShowsAPromptAndImage_RefreshPicksAnother()
     {
         await using var ctx = NewHost();
@@ -185,6 +199,16 @@ public class LayoutTests : IClassFixture<LiveStandIn>
         ctx.LogIn($"ads{Guid.NewGuid():N}@example.com", 1m);
         await JobTests.ClickRun(ctx, cut);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<FreestarPrimis>()), Wait);
+    }
+
+    [Fact]
+    public async Task Primis_GivenAPlacement_OpensTheVideoThere()
+    {
+        await using var ctx = NewHost();
+
+        ctx.Render<FreestarPrimis>(p => p.Add(f => f.PlacementName, "side_video"));
+
+        Assert.Equal("side_video", ctx.JSInterop.Invocations.Single(i => i.Identifier == "elnebexAds.newVideo").Arguments[1]);
     }
 
     [Theory]

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Http.Json;
 using System.Text.Json;
 using Bunit;
 using Elnebex.Lib.Objects.Functions;
@@ -68,6 +70,24 @@ public class LoraTests : IClassFixture<StandIn>
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<LoraSelectionDialog>()));
         Assert.Contains(KnownHash, cut.FindComponent<InLora>().Markup);
+    }
+
+    [Fact]
+    public async Task HashChangedWhileTheFirstLoads_ShowsOnlyTheLatestLora()
+    {
+        static HttpContent Info(string name) =>
+            JsonContent.Create(new { info = new { civitai = new { data = new { name = "v1", model = new { name } } } } });
+        var release = new TaskCompletionSource();
+        var handler = new ScriptedHandler().ThenWait(release, HttpStatusCode.OK, Info("Old Lora")).Then(HttpStatusCode.OK, Info("New Lora"));
+        await using var ctx = new TestHost(handler: handler);
+        var cut = ctx.Render<ModelInfoViewer>(p => p.Add(v => v.IdSha256, OtherHash));
+
+        cut.Render(p => p.Add(v => v.IdSha256, KnownHash));
+        cut.WaitForAssertion(() => Assert.Contains("New Lora v1", cut.Markup));
+        release.SetResult();
+        await Task.Delay(300);
+
+        Assert.Contains("New Lora v1", cut.Markup);
     }
 
     [Fact]

@@ -18,12 +18,14 @@ public class ScriptedHandler : HttpMessageHandler
         return this;
     }
 
-    public ScriptedHandler ThenWait(TaskCompletionSource release, HttpStatusCode status)
+    public ScriptedHandler ThenWait(TaskCompletionSource release, HttpStatusCode status, HttpContent content = null)
     {
         _steps.Enqueue(async ct =>
         {
             await release.Task.WaitAsync(ct);
-            return new HttpResponseMessage(status);
+            var response = new HttpResponseMessage(status);
+            response.Content = content ?? response.Content;
+            return response;
         });
         return this;
     }
@@ -49,5 +51,17 @@ public class ScriptedHandler : HttpMessageHandler
         var image = new ByteArrayContent(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' });
         image.Headers.ContentType = new("image/png");
         return Then(HttpStatusCode.OK, image);
+    }
+}
+
+/// <summary>A memory stream that tells whether it was closed.</summary>
+public class TrackedStream(byte[] data) : MemoryStream(data)
+{
+    public bool Disposed { get; private set; }
+
+    protected override void Dispose(bool disposing)
+    {
+        Disposed = true;
+        base.Dispose(disposing);
     }
 }

@@ -96,7 +96,7 @@ public class FreestarPrimis : ComponentBase, IVideoAdComponent
                 JsRuntime.PrimisSetDefaultFloat(isFloating);
             }
 
-            PlacementName = GetDefaultPlacementName();
+            PlacementName ??= GetDefaultPlacementName();
             OnPrimisEvent += OnEvent;
         }
     }

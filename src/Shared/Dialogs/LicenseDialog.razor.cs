@@ -16,7 +16,7 @@ public partial class LicenseDialog : ComponentBase
 
     protected override void OnInitialized()
     {
-        StreamReader reader = AssemblyExt.LoadStreamReaderFromResource(Assembly.GetExecutingAssembly(), "text.license.txt");
+        using StreamReader reader = AssemblyExt.LoadStreamReaderFromResource(Assembly.GetExecutingAssembly(), "text.license.txt");
 
         LicenseText = reader.ReadToEnd();
     }
